@@ -135,9 +135,9 @@ namespace Defiance
             {
                 for (int i = 0; i < cache.Count; i++)
                 {
-                    // Comparison after boxing to object is reference equality: value types never
-                    // match after boxing, and equal but distinct strings do not match.
-                    if ((object)instance == (object)cache[i]) return i;
+                    // object.Equals compares values, and stays identity for classes that don't
+                    // override Equals.
+                    if (object.Equals(instance, cache[i])) return i;
                 }
             }
             return -1;
@@ -149,7 +149,7 @@ namespace Defiance
             {
                 for (int i = 0; i < cacheAnyA.Count; i++)
                 {
-                    if ((object)instance == (object)cacheAnyA[i]) return cacheAnyB[i];
+                    if (object.Equals(instance, cacheAnyA[i])) return cacheAnyB[i];
 
                 }
                 // A missing key throws rather than returning a default; check Contains first when

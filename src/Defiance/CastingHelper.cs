@@ -99,10 +99,8 @@ namespace Defiance
 
         public (object from, object to) Convert(object from, string typeToName)
         {
-            // The target is resolved in the source object's namespace; Type.GetType without an
-            // assembly name searches only the calling assembly and mscorlib, and otherwise gives
-            // null.
-            var typeTo = Type.GetType(from.GetType().Namespace + "." + typeToName);
+            // The target is resolved in the source object's own assembly and namespace.
+            var typeTo = from.GetType().Assembly.GetType(from.GetType().Namespace + "." + typeToName);
             return Convert(from, typeTo);
         }
 

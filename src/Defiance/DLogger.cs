@@ -262,6 +262,8 @@ namespace Defiance
             {
                 File.Create(FilePathLog).Dispose();
             }
+
+            IsUsingExternalDLoggerFile = true;
         }
 
         public static void LoadSettings()
@@ -395,11 +397,13 @@ namespace Defiance
         }
 
         #region ConsoleFunctions
+        [Command]
         static void GetLogTags()
         {
             Log(Settings.printToUnityLogIfTagPresent.ToStringList(", "), ProcessTag.Logger);
         }
 
+        [Command]
         static void TrackLogTag(ProcessTag logTag)
         {
             if (Settings.printToUnityLogIfTagPresent.Contains(logTag))
@@ -414,6 +418,7 @@ namespace Defiance
             SaveSettings();
         }
 
+        [Command]
         static void UntrackLogTag(ProcessTag logTag)
         {
             if (!Settings.printToUnityLogIfTagPresent.Contains(logTag))
@@ -497,6 +502,10 @@ namespace Defiance
 
         public static void Assert(bool condition, Func<string> failedMessageGenerator, params ProcessTag[] tags)
         {
+            if (!condition)
+            {
+                Error(failedMessageGenerator(), tags.Add(ProcessTag.Assert));
+            }
         }
 
         public static Tracker Track(string message, params ProcessTag[] tags)
@@ -511,12 +520,12 @@ namespace Defiance
 
         /// <summary>
         /// The first tag always leads, followed by the others in sorted order with duplicates
-        /// removed. For example, Error plus (Saving, Core, Saving) gives Error, then Core and
-        /// Saving in enum order.
+        /// removed. For example, Error plus (Saving, Core, Saving) gives Error, then Saving and
+        /// Core in enum order.
         /// </summary>
         public static ProcessTag[] GetSortedListWithAddedType(ProcessTag startWith, params ProcessTag[] contexts)
         {
-            List<ProcessTag> list = contexts.ToList();
+            List<ProcessTag> list = contexts.Distinct().ToList();
             list.Sort();
             List<ProcessTag> newList = new List<ProcessTag>();
             newList.Add(startWith);
@@ -583,6 +592,7 @@ namespace Defiance
         [CommandPrefix("Test.")]
         static class Test // DLogger Exception Handling Tests
         {
+            [Command]
             static void MultithreadedExceptionHandling()
             {
                 ThreadManager.Instance.RunOnNewThread(() =>
@@ -654,6 +664,15 @@ namespace Defiance
                         tracker.logData.Add(logData);
                     }
                 }
+            }
+
+            // Only logs at or above printToUnityAtMinimumSeverityLevel, or carrying AlwaysDisplay or a
+            // tag of printToUnityLogIfTagPresent, reach the console.
+            if (logData.severityLevel < Settings.printToUnityAtMinimumSeverityLevel
+                && !logData.tags.Contains(ProcessTag.AlwaysDisplay)
+                && !logData.tags.ContainsAny(Settings.printToUnityLogIfTagPresent))
+            {
+                return logData;
             }
 
             string message = logData.ToStringRichText();

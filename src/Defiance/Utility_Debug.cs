@@ -6,7 +6,6 @@ using Object = UnityEngine.Object;
 using Debug = UnityEngine.Debug;
 using QFSW.QC;
 using Defiance;
-using Defiance.Reactive;
 using Newtonsoft.Json;
 
 

@@ -57,6 +57,10 @@ namespace SquirrelNoise5 {
             return SquirrelNoise5.GetNoiseZeroToOne(x, this.seed);
         }
 
+        public float GeneratePercent(int x, int y) {
+            return SquirrelNoise5.GetNoiseZeroToOne(x, y, this.seed);
+        }
+
         public float GeneratePercent(int x, int y, int z) {
             return SquirrelNoise5.GetNoiseZeroToOne(x, y, z, this.seed);
         }
