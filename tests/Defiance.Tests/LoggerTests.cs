@@ -43,6 +43,8 @@ namespace Defiance.Tests
     public class LoggerTests : IDisposable
     {
         readonly ConcurrentQueue<LogData> seen = new ConcurrentQueue<LogData>();
+        // Log files outlive a run, so the lines looked for there carry this run's own mark.
+        static readonly string run = Guid.NewGuid().ToString("N");
 
         public LoggerTests()
         {
@@ -72,37 +74,37 @@ namespace Defiance.Tests
         {
             using (var console = new ConsoleCapture())
             {
-                DLogger.Log("plain-line");
+                DLogger.Log("plain-line" + run);
                 DLogger.Error("error-a");
                 DLogger.Error(12, "error-b", ProcessTag.Saving);
                 DLogger.Error(13, "error-c", ErrorSeverity.Risky);
                 DLogger.Error("error-d", ErrorSeverity.Benign);
-                new InvalidOperationException("error-e").DLog();
+                new InvalidOperationException("error-e" + run).DLog();
 
-                Assert.DoesNotContain("plain-line", console.Out.ToString());
-                foreach (string error in new[] { "error-a", "error-b", "error-c", "error-d", "error-e" })
+                Assert.DoesNotContain("plain-line" + run, console.Out.ToString());
+                foreach (string error in new[] { "error-a", "error-b", "error-c", "error-d", "error-e" + run })
                     Assert.Contains(error, console.Error.ToString());
             }
 
-            Assert.Equal(ErrorSeverity.None, Seen("plain-line").severityLevel);
+            Assert.Equal(ErrorSeverity.None, Seen("plain-line" + run).severityLevel);
             Assert.Equal((12, ErrorSeverity.Critical), (Seen("error-b").code, Seen("error-b").severityLevel));
             Assert.Equal((13, ErrorSeverity.Risky), (Seen("error-c").code, Seen("error-c").severityLevel));
             Assert.Equal(ErrorSeverity.Benign, Seen("error-d").severityLevel);
-            Assert.Equal(new[] { ProcessTag.Error, ProcessTag.Core }, Seen("error-e").tags);
+            Assert.Equal(new[] { ProcessTag.Error, ProcessTag.Core }, Seen("error-e" + run).tags);
             Assert.All(seen.Where(x => x.message.Contains("error-")), x => Assert.Equal(ProcessTag.Error, x.tags[0]));
-            Assert.True(WaitFor(() => Read(DLogger.FilePathLog).Contains("error-e")));
-            Assert.Contains("plain-line", Read(DLogger.FilePathLog));
+            Assert.True(WaitFor(() => Read(DLogger.FilePathLog).Contains("error-e" + run)));
+            Assert.Contains("plain-line" + run, Read(DLogger.FilePathLog));
         }
 
         [Fact]
         public void LogToSpecificFile_appends_to_its_own_file_only()
         {
-            DLogger.LogToSpecificFile("combat-report", "special-line", ProcessTag.Combat);
-            DLogger.Log("after-special");
+            DLogger.LogToSpecificFile("combat-report", "special-line" + run, ProcessTag.Combat);
+            DLogger.Log("after-special" + run);
 
-            Assert.True(WaitFor(() => Read(DLogger.FilePathLog).Contains("after-special")));
-            Assert.Contains("special-line", Read(DLogger.FolderPath + "/DLogger-combat-report.log"));
-            Assert.DoesNotContain("special-line", Read(DLogger.FilePathLog));
+            Assert.True(WaitFor(() => Read(DLogger.FilePathLog).Contains("after-special" + run)));
+            Assert.Contains("special-line" + run, Read(DLogger.FolderPath + "/DLogger-combat-report.log"));
+            Assert.DoesNotContain("special-line" + run, Read(DLogger.FilePathLog));
         }
 
         [Fact]
@@ -191,28 +193,28 @@ namespace Defiance.Tests
         [Fact]
         public void Log_files_rotate_past_their_size_and_wrap_at_maxFileCount()
         {
-            DLogger.Log("before-rotation");
-            Assert.True(WaitFor(() => Read(DLogger.FilePathLog).Contains("before-rotation")));
+            DLogger.Log("before-rotation" + run);
+            Assert.True(WaitFor(() => Read(DLogger.FilePathLog).Contains("before-rotation" + run)));
             DLogger.ReplaceSettings(new DLogger.DLoggerSettings { maxFileSizeInBytes = 1 });
 
-            DLogger.Log("rotate-first");
-            Assert.True(WaitFor(() => Read(LogFile(0)).Contains("rotate-first") || Read(LogFile(1)).Contains("rotate-first")));
-            int firstFile = Read(LogFile(0)).Contains("rotate-first") ? 0 : 1;
+            DLogger.Log("rotate-first" + run);
+            Assert.True(WaitFor(() => Read(LogFile(0)).Contains("rotate-first" + run) || Read(LogFile(1)).Contains("rotate-first" + run)));
+            int firstFile = Read(LogFile(0)).Contains("rotate-first" + run) ? 0 : 1;
 
-            DLogger.Log("rotate-second");
-            Assert.True(WaitFor(() => Read(LogFile(1 - firstFile)).Contains("rotate-second")));
+            DLogger.Log("rotate-second" + run);
+            Assert.True(WaitFor(() => Read(LogFile(1 - firstFile)).Contains("rotate-second" + run)));
             Assert.Equal(1 - firstFile, DLogger.Settings.currentLogFile);
 
-            DLogger.Log("rotate-third");
-            Assert.True(WaitFor(() => Read(LogFile(firstFile)).Contains("rotate-third")));
-            Assert.DoesNotContain("rotate-first", Read(LogFile(firstFile)));
+            DLogger.Log("rotate-third" + run);
+            Assert.True(WaitFor(() => Read(LogFile(firstFile)).Contains("rotate-third" + run)));
+            Assert.DoesNotContain("rotate-first" + run, Read(LogFile(firstFile)));
         }
 
         [Fact]
         public void Log_files_and_settings_are_zipped_together()
         {
-            DLogger.Log("zipped-line");
-            Assert.True(WaitFor(() => Read(DLogger.FilePathLog).Contains("zipped-line")));
+            DLogger.Log("zipped-line" + run);
+            Assert.True(WaitFor(() => Read(DLogger.FilePathLog).Contains("zipped-line" + run)));
             File.WriteAllText(LogFile(5), "beyond maxFileCount");
 
             List<string> paths = DLogger.GetLogFilePaths();
@@ -224,7 +226,7 @@ namespace Defiance.Tests
             {
                 Assert.Equal(paths.Select(Path.GetFileName), archive.Entries.Select(x => x.Name));
                 using (var reader = new StreamReader(archive.GetEntry(Path.GetFileName(DLogger.FilePathLog)).Open()))
-                    Assert.Contains("zipped-line", reader.ReadToEnd());
+                    Assert.Contains("zipped-line" + run, reader.ReadToEnd());
             }
         }
 
