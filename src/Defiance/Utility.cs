@@ -63,7 +63,6 @@ namespace Defiance
 		/// </summary>
 		public static T Take<T>( System.Random r, List<T> list )
 		{
-			if ( list.Count == 0 ) return default( T );
 			return TakeAt( list, r.Next( list.Count ) );
 		}
 		public static T TakeAt<T>( List<T> list, int index )
