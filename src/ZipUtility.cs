@@ -10,6 +10,8 @@ public static class ZipUtility
     /// one, then reopens it so the caller gets a readable stream that the caller must dispose.
     /// </summary>
     public static FileStream GetFolderAsZipStream(string folderPath) {
+        // A trailing separator would put the archive inside the folder it packs.
+        folderPath = Path.TrimEndingDirectorySeparator(folderPath);
         using (FileStream zipToOpen = new FileStream(folderPath + ".zip", FileMode.Create, FileAccess.Write, FileShare.None))
         {
             using (ZipOutputStream zipStream = new ZipOutputStream(zipToOpen))

@@ -56,6 +56,7 @@ namespace Defiance
         private Task masterTask;
 
         private readonly object lockQueue = new object();
+        private readonly object lockAdd = new object();
 
         bool isOnMainThread = false;
 
@@ -66,16 +67,21 @@ namespace Defiance
 
         public void Add(params Action[] actions)
         {
-            for (int i = 0; i < actions.Length; i++)
+            // The worker looks for more actions under the same lock, so it either takes these or
+            // has already let go of masterTask; the count is kept under it too.
+            lock (lockAdd)
             {
-                queue.Enqueue(actions[i]);
-                if (totalTasks < uint.MaxValue) totalTasks++;
+                for (int i = 0; i < actions.Length; i++)
+                {
+                    queue.Enqueue(actions[i]);
+                    if (totalTasks < uint.MaxValue) totalTasks++;
+                }
+                // A running worker picks up newly enqueued actions in its loop, so no second worker
+                // starts.
+                if (IsProcessingQueue) return;
+                if (isOnMainThread) masterTask = ThreadManager.Instance.RunOnMainThread(ProcessQueue);
+                else masterTask = ThreadManager.Instance.RunOnNewThread(ProcessQueue);
             }
-            // A running worker picks up newly enqueued actions in its loop, so no second worker
-            // starts.
-            if (IsProcessingQueue) return;
-            if (isOnMainThread) masterTask = ThreadManager.Instance.RunOnMainThread(ProcessQueue);
-            else masterTask = ThreadManager.Instance.RunOnNewThread(ProcessQueue);
         }
 
         private void ProcessQueue()
@@ -84,8 +90,16 @@ namespace Defiance
             // order.
             lock (lockQueue)
             {
-                while (queue.Count > 0)
+                while (true)
                 {
+                    lock (lockAdd)
+                    {
+                        if (queue.Count == 0)
+                        {
+                            masterTask = null;
+                            return;
+                        }
+                    }
                     queue.TryDequeue(out Action action);
                     // An exception thrown by an action ends the loop and leaves later actions
                     // queued until the next Add.

@@ -26,7 +26,8 @@ namespace Defiance
 
         /// <summary>
         /// FlattenHierarchy affects only static members; with Instance alone, private fields
-        /// declared in base classes are not returned.
+        /// declared in base classes are not returned, so ConvertInstanceToInstance asks each base
+        /// class for its own.
         /// </summary>
         BindingFlags flags =
             BindingFlags.Instance |
@@ -227,12 +228,16 @@ namespace Defiance
 
         void ConvertInstanceToInstance(object from, object to, Type typeFrom, Type typeTo)
         {
-            var fields = typeFrom.GetFields(flags);
+            var fields = typeFrom.GetFields(flags).ToList();
+            for (Type baseType = typeFrom.BaseType; baseType != null; baseType = baseType.BaseType)
+                fields.AddRange(baseType.GetFields(flags | BindingFlags.DeclaredOnly).Where(x => x.IsPrivate));
 
             foreach (var fieldFrom in fields)
             {
-                // Fields match by name only; a renamed field is silently skipped.
-                var fieldTo = typeTo.GetField(fieldFrom.Name, flags);
+                // Fields match by name only; a renamed field is silently skipped. A private field of
+                // a class the target derives from is hidden from the target's lookup, so it is set
+                // as it is.
+                var fieldTo = fieldFrom.IsPrivate && fieldFrom.DeclaringType.IsAssignableFrom(typeTo) ? fieldFrom : typeTo.GetField(fieldFrom.Name, flags);
                 if (fieldTo == null)
                     //Field might hold methods or properties instead
                     continue;

@@ -74,7 +74,7 @@ namespace Defiance
 		/// </summary>
 		public static string GetFriendlyName( this Type type )
 		{
-			var friendlyName = type.FullName.Replace( '+', '.' );
+			var friendlyName = ( type.FullName ?? type.Name ).Replace( '+', '.' );
 			if ( type.IsGenericType )
 			{
 				int backtick = friendlyName.IndexOf( '`' );

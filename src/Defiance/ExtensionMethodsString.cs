@@ -122,11 +122,12 @@ namespace Defiance
 			{
 				//This skips any number of consecutive separators
 				bool wasSpace = false;
-				while ( text[i] == ' ' || text[i] == '-' || text[i] == '_' )
+				while ( i < length && ( text[i] == ' ' || text[i] == '-' || text[i] == '_' ) )
 				{
 					i++;
 					wasSpace = true;
 				}
+				if ( i == length ) break;
 				if ( wasSpace ) result += char.ToUpper( text[i] );
 				else result += text[i];
 			}

@@ -19,10 +19,10 @@ namespace Defiance
             Renderer[] targetChildObjectRenders = gameObject.GetComponentsInChildren<Renderer>();
 
             // The object's own renderer is used as the starting bounds even when it is disabled;
-            // without one, the first enabled child is used, and with no enabled renderer this
-            // throws.
+            // without one, the first enabled child is used, and with no enabled renderer the
+            // bounds are empty.
             Bounds bounds =
-                baseObjectRender != null ? baseObjectRender.bounds : targetChildObjectRenders.FirstOrDefault(x => x.enabled).bounds;
+                baseObjectRender != null ? baseObjectRender.bounds : targetChildObjectRenders.FirstOrDefault(x => x.enabled)?.bounds ?? new Bounds();
 
             if (targetChildObjectRenders.Length > 0) {
                 foreach (Renderer childRend in targetChildObjectRenders) {

@@ -19,10 +19,10 @@ namespace Defiance
         {
             get
             {
-                // This lazy creation has no lock, so two threads reading it first at once can each
-                // create a separate manager.
+                // Two threads reading it first at once may each build a manager, but only the first
+                // one stored is kept.
                 if (instance == null) {
-                    instance = new ThreadManager();
+                    Interlocked.CompareExchange(ref instance, new ThreadManager(), null);
                 }
 
                 return instance;

@@ -67,11 +67,12 @@ namespace SquirrelNoise5 {
 
         /// <summary>
         /// Math.Abs of int.MinValue throws OverflowException, so a noise value of exactly that
-        /// throws here.
+        /// gives int.MaxValue instead.
         /// </summary>
         public override int Next() {
             position++;
-            return Math.Abs(this.Generate(position));
+            int value = this.Generate(position);
+            return value == int.MinValue ? int.MaxValue : Math.Abs(value);
         }
 
         /// <summary>

@@ -27,6 +27,8 @@ namespace Defiance.Tests
         public string Secret => secret;
     }
 
+    public class Veteran : Hero { }
+
     public class Item { public string label; }
     public class Sword : Item { public int damage; }
     public abstract class Relic : Item { }
@@ -83,6 +85,11 @@ namespace Defiance.Tests
             Assert.Same(hero, from);
             Assert.Equal(("Ayla", 7, "hidden"), (record.name, record.level, record.Secret));
             Assert.Same(hero, CastingHelper.Instance.Convert(hero, typeof(Hero)).to);
+
+            // Private fields of a base class are copied by name, or as they are to a class that shares that base.
+            Assert.Equal("hidden", ((HeroRecord)CastingHelper.Instance.Convert(new Veteran(), typeof(HeroRecord)).to).Secret);
+            typeof(Hero).GetField("secret", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hero, "told");
+            Assert.Equal("told", ((Veteran)CastingHelper.Instance.Convert(hero, typeof(Veteran)).to).Secret);
 
             var items = new List<Item> { new Sword { label = "edge", damage = 4 }, new Item { label = "rope" } };
             var saved = (List<Saves.Item>)CastingHelper.Instance.Convert(items, typeof(List<Saves.Item>)).to;

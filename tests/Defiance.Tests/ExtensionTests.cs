@@ -249,6 +249,7 @@ namespace Defiance.Tests
 
             Assert.Equal("My Enum Value", "MyEnumValue".SpaceByCapitals());
             Assert.Equal("fireBallSpell", "fire-ball__spell".ToPascalCase());
+            Assert.Equal("fireBall", "fire ball_".ToPascalCase());
             Assert.True("apple".StartsWithVowel());
             Assert.False("".StartsWithVowel());
             Assert.Equal(("an apple", "a sword"), ("apple".WithPreposition(), "sword".WithPreposition()));

@@ -52,6 +52,8 @@ namespace Defiance.Tests
             Assert.Equal(a.NextDouble(), b.NextDouble());
             Assert.InRange(a.NextDouble(), 0.0, 1.0);
             Assert.All(Enumerable.Range(0, 100).Select(x => a.Next()), x => Assert.True(x >= 0));
+            // The first noise value of this seed is int.MinValue, which has no positive counterpart.
+            Assert.Equal(int.MaxValue, new RandomSquirrelNoise(1337238937).Next());
             Assert.Equal((int)Noise.GetNoiseUint(3, 4, 42), a.Generate(3, 4));
             Assert.Equal(a.Generate(3, 4, 5), b.Generate(3, 4, 5));
             Assert.Equal(Noise.GetNoiseZeroToOne(3, 4, 42), a.GeneratePercent(3, 4));
@@ -120,6 +122,8 @@ namespace Defiance.Tests
                     using (var reader = new StreamReader(archive.GetEntry("b.txt").Open()))
                         Assert.Equal("beta", reader.ReadToEnd());
                 }
+                using (var archive = new ZipArchive(ZipUtility.GetFolderAsZipStream(folder + Path.DirectorySeparatorChar)))
+                    Assert.Equal(2, archive.Entries.Count);
 
                 string output = Path.Combine(folder, "picked.zip");
                 using (var archive = new ZipArchive(ZipUtility.GetFilesAsZipStream(output, Path.Combine(folder, "sub", "c.txt"), Path.Combine(folder, "a.txt"))))

@@ -60,6 +60,22 @@ namespace Defiance.Tests
             Assert.Equal(4u, queue.totalTasksCompleted);
             Assert.True(float.IsNaN(new ActionQueue().Progress));
 
+            // An action added after the worker's last look at the queue, while its task is still
+            // ending (held here on the trackers' lock), starts a new worker.
+            var started = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            var late = new ManualResetEventSlim();
+            var stopping = new ActionQueue(() => { started.Set(); release.Wait(); });
+            started.Wait();
+            lock (ThreadManager.Instance.lockThreadTrackers)
+            {
+                release.Set();
+                Assert.True(LoggerTests.WaitFor(() => stopping.totalTasksCompleted == 1));
+                Thread.Sleep(100);
+                stopping.Add(late.Set);
+            }
+            Assert.True(late.Wait(5000));
+
             int ranOn = 0;
             ActionQueue.MainThread.Add(() => ranOn = Environment.CurrentManagedThreadId);
             Assert.Equal(Environment.CurrentManagedThreadId, ranOn);
