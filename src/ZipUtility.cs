@@ -20,7 +20,7 @@ public static class ZipUtility
                 // must then fit the classic zip size limits.
                 zipStream.UseZip64 = UseZip64.Off;
                 zipStream.SetLevel(9);
-                int buffer = 4096;
+                int bufferSize = 4096;
                 // The folder path is escaped so characters such as '.' or '\' match literally
                 // rather than as regex syntax.
                 Regex commonPathRegex = new Regex(Regex.Escape(folderPath));
@@ -34,7 +34,7 @@ public static class ZipUtility
                     zipStream.PutNextEntry(entry);
                     using (FileStream inFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
-                        inFileStream.CopyTo(zipStream, buffer);
+                        inFileStream.CopyTo(zipStream, bufferSize);
                         inFileStream.Dispose();
                     }
                 }
@@ -56,7 +56,7 @@ public static class ZipUtility
             {
                 zipStream.UseZip64 = UseZip64.Off;
                 zipStream.SetLevel(9);
-                int buffer = 4096;
+                int bufferSize = 4096;
 
                 foreach (string file in filePaths)
                 {
@@ -64,7 +64,7 @@ public static class ZipUtility
                     zipStream.PutNextEntry(entry);
                     using (FileStream inFileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
-                        inFileStream.CopyTo(zipStream, buffer);
+                        inFileStream.CopyTo(zipStream, bufferSize);
                         inFileStream.Dispose();
                     }
                 }

@@ -250,9 +250,9 @@ namespace Defiance
                 }
 
                 object value = fieldFrom.GetValue(from);
-                object cast_value = GetValueAsType(value, fieldType);
+                object castValue = GetValueAsType(value, fieldType);
 
-                fieldTo.SetValue(to, cast_value);
+                fieldTo.SetValue(to, castValue);
             }
         }
 

@@ -75,11 +75,11 @@ namespace Defiance
 
 		public static T[] Add<T>( this T[] array, params T[] additions )
 		{
-			int array1OriginalLength = array.Length;
+			int originalLength = array.Length;
 
-			var result = new T[array1OriginalLength + additions.Length];
-			for ( int x = 0; x < array1OriginalLength; x++ ) result[ x ] = array[ x ];
-			for ( int x = 0; x < additions.Length; x++ ) result[ array1OriginalLength + x ] = additions[ x ];
+			var result = new T[originalLength + additions.Length];
+			for ( int x = 0; x < originalLength; x++ ) result[ x ] = array[ x ];
+			for ( int x = 0; x < additions.Length; x++ ) result[ originalLength + x ] = additions[ x ];
 
 			return result;
 		}

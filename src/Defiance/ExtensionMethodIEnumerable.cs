@@ -63,8 +63,8 @@ namespace Defiance
 			//Don't error, just return false
 			if ( list == null ) return false;
 
-			foreach ( var knowledge in values )
-				if ( list.Contains( knowledge ) ) return true;
+			foreach ( var value in values )
+				if ( list.Contains( value ) ) return true;
 			return false;
 		}
 		public static bool ContainsAny<T>( this IEnumerable<T> list, List<T> values)
@@ -79,8 +79,8 @@ namespace Defiance
 			//Don't error, just return false
 			if ( list == null ) return false;
 
-			foreach ( var knowledge in values )
-				if ( !list.Contains( knowledge ) ) return false;
+			foreach ( var value in values )
+				if ( !list.Contains( value ) ) return false;
 			return true;
 		}
 		public static bool ContainsAll<T>( this IEnumerable<T> list, List<T> values)

@@ -281,8 +281,8 @@ namespace Defiance
 			byte[] stringBytes = null;
 			using ( var stringStream = new MemoryStream() )
 			{
-				using ( var stringWriter = new DeflateStream( stringStream, CompressionLevel.Optimal ) )
-				using ( var textWriter = new StreamWriter( stringWriter, Encoding.UTF8 ) )
+				using ( var deflateStream = new DeflateStream( stringStream, CompressionLevel.Optimal ) )
+				using ( var textWriter = new StreamWriter( deflateStream, Encoding.UTF8 ) )
 					textWriter.Write( s );
 				stringBytes = stringStream.ToArray();
 			}
