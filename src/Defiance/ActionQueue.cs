@@ -50,7 +50,7 @@ namespace Defiance
             get
             {
                 // Before any action is added totalTasks is 0, so this returns NaN, not zero.
-                return (float)totalTasksCompleted / (float)totalTasks;
+                return (float)totalTasksCompleted / totalTasks;
             }
         }
         private Task masterTask;

@@ -146,9 +146,7 @@ namespace Defiance
             // Other class or array values are rebuilt field by field as the target type.
             if (givenType.IsClass || givenType.IsArray)
             {
-                var (_, converted_value) = Convert(value, type);
-
-                return converted_value;
+                return Convert(value, type).to;
             }
             // Value types that reach here are returned unchanged, so the caller's cast may fail.
             return value;
@@ -184,7 +182,7 @@ namespace Defiance
                 IList listTo = toInstance as IList;
                 if (listTo != null)
                 {
-                    result.to = ConvertListToList(listFrom, listTo, typeTo); ;
+                    result.to = ConvertListToList(listFrom, listTo, typeTo);
                     return result;
                 }
             }
@@ -258,8 +256,7 @@ namespace Defiance
 
         protected virtual Type GetListElementTypeFromListType(IList listFrom, Type typeTo)
         {
-            Type g = typeTo.GenericTypeArguments[0];
-            return g;
+            return typeTo.GenericTypeArguments[0];
         }
 
         /// <summary>
@@ -286,14 +283,12 @@ namespace Defiance
 
         public Type[] GetCastableTypes(Type type)
         {
-            var castings = GetCastingCache(type);
-            return castings.castableTypes;
+            return GetCastingCache(type).castableTypes;
         }
 
         public string[] GetCastableTypeNames(Type type)
         {
-            var castings = GetCastingCache(type);
-            return castings.castableTypeNames;
+            return GetCastingCache(type).castableTypeNames;
         }
     }
 }

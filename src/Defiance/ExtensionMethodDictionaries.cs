@@ -10,8 +10,7 @@ namespace Defiance
 	{
 		public static TValue GetIfExists<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, TValue or)
 		{
-			TValue result = or;
-			if ( !dictionary.ContainsKey( key ) ) return result;
+			if ( !dictionary.ContainsKey( key ) ) return or;
 			return dictionary[key];
 		}
 		/// <summary>

@@ -139,8 +139,7 @@ namespace Defiance
 		
 		public static bool IsIList(this Type type)
 		{
-			Type temp;
-			return type.IsIList(out temp);
+			return type.IsIList(out _);
 		}
 		
 		public static bool CanBeConstructed(this Type type)

@@ -119,7 +119,7 @@ namespace SquirrelNoise5
         /// </summary>
         public static uint Generate(uint indexX, uint seed)
         {
-            uint mangledBits = (uint)indexX;
+            uint mangledBits = indexX;
             mangledBits *= SQ5_BIT_NOISE1;
             mangledBits += seed;
             mangledBits ^= (mangledBits >> 9);
