@@ -743,9 +743,9 @@ namespace Defiance
             switch (tag)
             {
                 case ProcessTag.Error:
-                    // Severity 0 prints just the tag, such as [Error]. Any other severity prints
+                    // Severity None prints just the tag, such as [Error]. Any other severity prints
                     // it as well, such as [Error:Critical].
-                    return $"[{((int)severityLevel == 0 ? tag : $"{tag}:{severityLevel}")}]";
+                    return $"[{(severityLevel == ErrorSeverity.None ? tag : $"{tag}:{severityLevel}")}]";
                 default:
                     return "[" + tag.ToString() + "]";
             }

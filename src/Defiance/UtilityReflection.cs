@@ -149,7 +149,7 @@ namespace Defiance
 			
 			// Looks for an instance constructor with no parameters, public or not, so private
 			// constructors count as constructible.
-			return type.GetConstructor(ConstructorFlags, null, CallingConventions.HasThis, new Type[0], null) != null;
+			return type.GetConstructor(ConstructorFlags, null, CallingConventions.HasThis, Type.EmptyTypes, null) != null;
 		}
 		
 		/// <summary>
@@ -161,7 +161,7 @@ namespace Defiance
 			if (type.CanBeConstructed() == false)
 				return null;
 			
-			return type.GetConstructor(ConstructorFlags, null, CallingConventions.HasThis, new Type[0], null).Invoke(null);
+			return type.GetConstructor(ConstructorFlags, null, CallingConventions.HasThis, Type.EmptyTypes, null).Invoke(null);
 		}
 		
 		/// <summary>
