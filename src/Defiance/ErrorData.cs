@@ -74,8 +74,8 @@ namespace Defiance
                 return "NA";
             }
 
-            // Gives the first letter of the severity name plus the code, for example Warning with
-            // 7 gives "W7"; a null code gives "NA".
+            // Gives the first letter of the severity name plus the code, for example Risky with
+            // 7 gives "R7"; a null code gives "NA".
             return $"{severity.ToString()[0]}{code}";
         }
 

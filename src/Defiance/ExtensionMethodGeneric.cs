@@ -23,7 +23,8 @@ namespace Defiance
 		public static bool Between<T>( this T item, T start, T end )
 		{
 			return Comparer<T>.Default.Compare(item, start) >= 0 && Comparer<T>.Default.Compare(item, end) <= 0;
-		} public static bool Between<T>( this T item, (T, T) range )
+		}
+		public static bool Between<T>( this T item, (T, T) range )
 		{
 			return item.Between( range.Item1, range.Item2 );
 		}
